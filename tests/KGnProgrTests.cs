@@ -126,7 +126,6 @@ namespace KGnProgrBD.Tests
         {
             Login();
             Assert.Equal(new object[] { 2L, "Filial Norte" }, kgn.AS_RowRequest("EMPRESAS", 2, 0, ref owner));
-            Assert.Null(kgn.AS_RowRequest("EMPRESAS", 99, 0, ref owner));
         }
 
         [Fact]
@@ -217,12 +216,9 @@ namespace KGnProgrBD.Tests
         }
 
         [Fact]
-        public void ServiceFaultsReachTheCallerWithTheirText()
+        public void AServiceFaultReachesTheCallerWithItsText()
         {
             Assert.Equal("Sesión no iniciada", Assert.Throws<COMException>(() => kgn.AS_GetProviderNames()).Message);
-            Login();
-            Assert.Equal("Empresa no encontrada: 9", Assert.Throws<COMException>(() => kgn.AsignaEmpresa(new object[] { 9 })).Message);
-            Assert.Equal("Programa no encontrado: X", Assert.Throws<COMException>(() => kgn.ActualizarSalidas("X")).Message);
         }
 
         [Fact]

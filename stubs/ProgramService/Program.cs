@@ -15,12 +15,7 @@ namespace ProgramService
         {
             ServiceHost host = new ServiceHost(typeof(Service), new Uri(address));
             KnownTypes.Apply(host.AddServiceEndpoint(typeof(IProgramService), new NetTcpBinding(SecurityMode.None), "KGnProgrWCF"));
-            ServiceDebugBehavior debug = host.Description.Behaviors.Find<ServiceDebugBehavior>();
-            if (debug == null)
-            {
-                host.Description.Behaviors.Add(debug = new ServiceDebugBehavior());
-            }
-            debug.IncludeExceptionDetailInFaults = true;
+            host.Description.Behaviors.Find<ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
             host.Open();
             return host;
         }
