@@ -90,7 +90,7 @@ namespace KGnProgrBD.Tests
             Assert.Equal(new object[] { new object[] { "NOMINA" }, new object[] { "REPORT" } }, rows);
             Assert.Equal("", param);
             param = DBNull.Value;
-            Assert.Equal(2, ((object[])GetRecords("EMPRESAS", -1, null, ref param)).Length);
+            Assert.Equal(3, ((object[])GetRecords("PROGRAMAS", -1, null, ref param)).Length);
         }
 
         [Fact]
