@@ -53,7 +53,6 @@ namespace ProgramService
                             reader.GetValues(row);
                             rows.Add(row.Select(v => v is DBNull ? null : v).ToArray());
                         }
-                        reader.Close();
                         affected = reader.RecordsAffected;
                         return rows.ToArray();
                     }
