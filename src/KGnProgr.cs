@@ -65,13 +65,17 @@ namespace KGnProgrBD
 
 
         /// <summary>
-        /// Replaces the channel reference each time it is called. The earlier channel is not closed
-        /// here.
+        /// Replaces the channel reference each time it is called. The earlier channel is aborted
+        /// first, so its connection is released.
         /// </summary>
         public void Set_Appserver(System.String valueA, System.String valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<IProgramService>(
                          valueA, valueB
                      ).Channel;
@@ -187,17 +191,10 @@ namespace KGnProgrBD
 
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException v)
             {
-                InicializaServer();
-
-                IKGnDiccionaBD_Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (IKGnDiccionaBD_Result == null)
-                {
-                    return DBNull.Value;
-                }
-                return IKGnDiccionaBD_Result;
+                // The server may already have applied the delta, so a timeout is not retried.
+                throw new COMException(v.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -589,9 +586,8 @@ namespace KGnProgrBD
         }
 
         /// <summary>
-        /// The SQL call reconnects and retries once on communication failures and timeouts. Each
-        /// retry branch casts the input again because the locals from the try block are out of
-        /// scope there.
+        /// The SQL call reconnects and retries once on communication failures. The retry branch
+        /// casts the input again because the locals from the try block are out of scope there.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -624,17 +620,10 @@ namespace KGnProgrBD
                 pDataOUT = pArrayObject;
                 return resultado;
             }
-            catch (TimeoutException)
+            catch (TimeoutException v)
             {
-                InicializaServer();
-
-                object[] pObject = (object[])pDataIN;
-                object[] pArrayObject;
-                int resultado;
-
-                resultado = com.EjecutarSQL(pObject, out pArrayObject, out pStError);
-                pDataOUT = pArrayObject;
-                return resultado;
+                // The server may already have run the statement, so a timeout is not retried.
+                throw new COMException(v.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -105,6 +105,9 @@ namespace KGnProgrBD.Tests
             delta = new object[] { new object[] { 10, "Repetida" }, new object[] { 11, "Filial Este" } };
             Assert.Equal(new object[] { new object[] { 10, "Repetida" } }, kgn.AS_ApplyUpdates("EMPRESAS", delta, -1, out errors, ref owner));
             Assert.Equal(1, errors);
+            RestartService();
+            delta = new object[] { new object[] { 12, "Filial Oeste" } };
+            Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => kgn.AS_ApplyUpdates("EMPRESAS", delta, -1, out errors, ref owner)).Message);
         }
 
         [Fact]
@@ -206,6 +209,8 @@ namespace KGnProgrBD.Tests
             string error;
             Assert.Equal(1, kgn.EjecutarSQL(new object[] { "SELECT * FROM NADA" }, out rows, out error));
             Assert.Contains("no such table: NADA", error);
+            RestartService();
+            Assert.EndsWith(Inactivity, Assert.Throws<COMException>(() => kgn.EjecutarSQL(new object[] { "SELECT 1" }, out rows, out error)).Message);
         }
 
         [Fact]
@@ -235,8 +240,6 @@ namespace KGnProgrBD.Tests
             RestartService();
             object param = "";
             Assert.Equal(3, ((object[])GetRecords("USUARIOS", 9, "", ref param)).Length);
-            RestartService();
-            Assert.Single(Sql("SELECT * FROM USUARIOS WHERE CODIGO = ?", "ADMIN"));
         }
 
         [Fact]
