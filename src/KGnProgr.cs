@@ -90,7 +90,7 @@ namespace KGnProgrBD
 
         public object AS_GetRecords(System.String ProviderName, System.Int32 Count, out System.Int32 RecsOut, System.Int32 Options, System.String CommandText, ref object Params, ref object OwnerData)
         {
-            object IKGnDiccionaBD_Result;
+            object resultado;
 
             // A null command is sent as an empty string.
             if (CommandText == null)
@@ -121,11 +121,11 @@ namespace KGnProgrBD
 
             try
             {
-                IKGnDiccionaBD_Result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamsObj, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamsObj, ref OwnerData);
                 // Params is reset to an empty string after a successful call, so the caller never
                 // sees changes the service makes to ParamsObj.
                 Params = "";
-                return IKGnDiccionaBD_Result;
+                return resultado;
             }
             catch (FaultException e)
             {
@@ -134,16 +134,16 @@ namespace KGnProgrBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                IKGnDiccionaBD_Result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamsObj, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamsObj, ref OwnerData);
                 Params = "";
-                return IKGnDiccionaBD_Result;
+                return resultado;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                IKGnDiccionaBD_Result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamsObj, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamsObj, ref OwnerData);
                 Params = "";
-                return IKGnDiccionaBD_Result;
+                return resultado;
             }
             catch (Exception e)
             {
@@ -159,19 +159,19 @@ namespace KGnProgrBD
         /// </summary>
         public object AS_ApplyUpdates(System.String ProviderName, object Delta, System.Int32 MaxErrors, out System.Int32 ErrorCount, ref object OwnerData)
         {
-            object IKGnDiccionaBD_Result;
+            object resultado;
 
             try
             {
-                IKGnDiccionaBD_Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 // A null service result is returned as DBNull.Value, so COM callers receive a
                 // database null rather than a null reference.
-                if (IKGnDiccionaBD_Result == null)
+                if (resultado == null)
                 {
                     return DBNull.Value;
                 }
-                return IKGnDiccionaBD_Result;
+                return resultado;
             }
             catch (FaultException e)
             {
@@ -181,13 +181,13 @@ namespace KGnProgrBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                IKGnDiccionaBD_Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
-                if (IKGnDiccionaBD_Result == null)
+                if (resultado == null)
                 {
                     return DBNull.Value;
                 }
-                return IKGnDiccionaBD_Result;
+                return resultado;
 
 
             }
