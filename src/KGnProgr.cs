@@ -41,8 +41,8 @@ namespace KGnProgrBD
         /// Endpoint arguments from the last Set_Appserver call, kept so InicializaServer can
         /// rebuild an equivalent channel.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_baseAddress;
+        string g_serviceName;
 
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace KGnProgrBD
         private void InicializaServer()
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_baseAddress, g_serviceName);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -70,8 +70,8 @@ namespace KGnProgrBD
         /// </summary>
         public void Set_Appserver(System.String valueA, System.String valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_baseAddress = valueA;
+            g_serviceName = valueB;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();

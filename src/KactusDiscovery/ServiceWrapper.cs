@@ -7,17 +7,17 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a session channel to the service named valueB under the app server's base address
-    /// valueA (for example net.tcp://localhost:8090/ and KGnProgrWCF).
+    /// Opens a session channel to the service named serviceName under the app server's base
+    /// address baseAddress (for example net.tcp://localhost:8090/ and KGnProgrWCF).
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string baseAddress, string serviceName)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress(new Uri(new Uri(valueA), valueB)));
+                new EndpointAddress(new Uri(new Uri(baseAddress), serviceName)));
             KnownTypes.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
