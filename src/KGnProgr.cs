@@ -108,7 +108,7 @@ namespace KGnProgrBD
 
             object[] ParamsObj;
 
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
                 ParamsObj = (object[])Params;
             }
@@ -368,10 +368,8 @@ namespace KGnProgrBD
                 // The input is stored before the call, so a later reconnect replays it even if
                 // this login fails.
                 g_data_in = p_data_in;
-                object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                int resultado;
-                resultado = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int resultado = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return resultado;
             }
@@ -419,8 +417,7 @@ namespace KGnProgrBD
             {
 
                 object[] pArrayObject;
-                int resultado;
-                resultado = com.Generic(pObject, out pArrayObject);
+                int resultado = com.Generic(pObject, out pArrayObject);
                 pDataOUT = pArrayObject;
                 return resultado;
             }
@@ -509,9 +506,8 @@ namespace KGnProgrBD
         {
             try
             {
-                object[] pObject = (object[])pArrPrograma;
                 object[] pArrayObject;
-                com.BuscarPathProgramaArreglo(pObject, pStParams, pStTipUsua, pStCodUsua, out pArrayObject);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pArrayObject);
                 pDataOUT = pArrayObject;
             }
             catch (FaultException e)
@@ -538,10 +534,7 @@ namespace KGnProgrBD
         {
             try
             {
-                object[] pObject = (object[])pDataIN;
-                int resultado;
-                resultado = com.GenerarRMT(pObject);
-                return resultado;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -566,8 +559,7 @@ namespace KGnProgrBD
         {
             try
             {
-                object[] pObject = (object[])pDataIN;
-                com.AsignaEmpresa(pObject);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -586,19 +578,14 @@ namespace KGnProgrBD
         }
 
         /// <summary>
-        /// The SQL call reconnects and retries once on communication failures. The retry branch
-        /// casts the input again because the locals from the try block are out of scope there.
+        /// The SQL call reconnects and retries once on communication failures.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
             try
             {
-                object[] pObject = (object[])pDataIN;
-
                 object[] pArrayObject;
-                int resultado;
-
-                resultado = com.EjecutarSQL(pObject, out pArrayObject, out pStError);
+                int resultado = com.EjecutarSQL((object[])pDataIN, out pArrayObject, out pStError);
                 pDataOUT = pArrayObject;
 
                 return resultado;
@@ -612,11 +599,8 @@ namespace KGnProgrBD
             {
                 InicializaServer();
 
-                object[] pObject = (object[])pDataIN;
                 object[] pArrayObject;
-                int resultado;
-
-                resultado = com.EjecutarSQL(pObject, out pArrayObject, out pStError);
+                int resultado = com.EjecutarSQL((object[])pDataIN, out pArrayObject, out pStError);
                 pDataOUT = pArrayObject;
                 return resultado;
             }
